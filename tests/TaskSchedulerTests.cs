@@ -148,7 +148,7 @@ namespace Ellemex.Tests
 		}
 
 		[Fact]
-		public void ChangingPriorityMovesAQueuedTask()
+		public void ChangingPriorityMovesAQueuedTaskAndLeavesAFinishedOneOut()
 		{
 			var scheduler = new TaskScheduler();
 			var finished = RecordFinished(scheduler);
@@ -163,6 +163,15 @@ namespace Ellemex.Tests
 			gate.Set();
 			Assert.True(import.Disposed.Wait(Timeout));
 			Assert.True(finished.IndexOf(idle) < finished.IndexOf(import));
+
+			idle.Priority = TaskPriority.Foreground;
+			Assert.Equal(0, scheduler.Count);
+			var later = new TestTask(TaskPriority.ApplicationIdle);
+			scheduler.Add(later);
+			Assert.True(later.Disposed.Wait(Timeout));
+
+			Assert.Equal(1, idle.Calls);
+			Assert.Equal(4, finished.Count);
 			scheduler.Shutdown();
 		}
 

@@ -36,10 +36,10 @@ namespace Ellemex.TaskSchedulerLib
 		{
 			lock (sync)
 			{
-				// The lock is reentrant, so the move is atomic. The task is added even if it was
-				// not under oldValue.
-				Remove(task, oldValue);
-				Add(task, newValue);
+				// The lock is reentrant, so the move is atomic. A task that is no longer queued
+				// under oldValue (finished or removed) is not added back.
+				if (Remove(task, oldValue))
+					Add(task, newValue);
 			}
 		}
 
