@@ -68,11 +68,11 @@ namespace Ellemex.Tests
 		}
 
 		/// <summary>
-		/// Adds a Foreground task whose chunk holds the scheduler thread until gate is set.
+		/// Adds a task, Foreground unless given, whose chunk holds the scheduler thread until gate is set.
 		/// </summary>
-		static TestTask Hold(TaskScheduler scheduler, ManualResetEventSlim gate, int chunks = 1)
+		static TestTask Hold(TaskScheduler scheduler, ManualResetEventSlim gate, int chunks = 1, TaskPriority priority = TaskPriority.Foreground)
 		{
-			var holder = new TestTask(TaskPriority.Foreground, chunks, gate);
+			var holder = new TestTask(priority, chunks, gate);
 			scheduler.Add(holder);
 			Assert.True(holder.Entered.Wait(Timeout));
 			return holder;
@@ -127,7 +127,7 @@ namespace Ellemex.Tests
 			var reportThreads = new Dictionary<Task, int>();
 			scheduler.TaskCompleted += (sender, e) => { lock (reportThreads) reportThreads.Add(e.Task, Environment.CurrentManagedThreadId); };
 			var gate = new ManualResetEventSlim();
-			var holder = Hold(scheduler, gate, chunks: 2);
+			var holder = Hold(scheduler, gate, chunks: 2, priority: TaskPriority.Render);
 			var queued = new TestTask(TaskPriority.Import);
 			scheduler.Add(queued);
 
@@ -136,6 +136,8 @@ namespace Ellemex.Tests
 			Assert.Equal(Environment.CurrentManagedThreadId, reportThreads[queued]);
 			Assert.Equal(1, scheduler.Count);
 
+			// A more urgent task heads the queue while the holder's chunk still runs.
+			scheduler.Add(new TestTask(TaskPriority.Foreground));
 			scheduler.Remove(holder);
 			Assert.False(holder.Disposed.IsSet);
 			gate.Set();

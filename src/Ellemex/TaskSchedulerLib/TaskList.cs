@@ -26,8 +26,9 @@ namespace Ellemex.TaskSchedulerLib
 			bool success;
 			lock (sync)
 			{
-				// Returns false when the task is not in that priority's list.
-				success = GetPriorityQueue(priority).Remove(task);
+				// The other lists are searched too, since a Priority set on another thread is
+				// stored before the task is moved. Returns false when the task is in no list.
+				success = GetPriorityQueue(priority).Remove(task) || priorityQueues.Values.Any(queue => queue.Remove(task));
 			}
 			return success;
 		}

@@ -17,6 +17,8 @@ namespace Ellemex.TaskSchedulerLib
 		readonly TaskList activeTasks = new TaskList();
 		readonly Thread schedulerThread;
 		int numberOfCallsToShutdown;
+		// The task whose chunk the scheduler thread runs, or ran last. Set and read under sync.
+		Task currentTask;
 
 		/// <summary>
 		/// Syncs access so tasksAvailableEvent will not be Closed while it is fired.
@@ -63,6 +65,8 @@ namespace Ellemex.TaskSchedulerLib
 				// next.
 				while (!ShouldTerminate && activeTasks.Peek(out task))
 				{
+					lock (sync)
+						currentTask = task;
 					bool hasMoreCalculations = task.InternalProcessChunk();
 
 					// Remove succeeds once, so the report and Dispose happen only once per task.
@@ -153,10 +157,8 @@ namespace Ellemex.TaskSchedulerLib
 				if (tasksAvailableEvent != null)
 				{
 					// Check if item is not the current task
-					Task currentTask;
-					// The head of the list is the task the thread may be processing. That one is
-					// left to the thread, which sees IsAborted.
-					activeTasks.Peek(out currentTask);
+					// That one is left to the thread, which sees IsAborted, even when a more urgent
+					// task now heads the list.
 					if (item != currentTask)
 					{
 						// Item is not currently processed, so we can safely remove it and dispose it
