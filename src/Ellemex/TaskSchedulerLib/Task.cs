@@ -1,4 +1,5 @@
 using System;
+using Ellemex.Library.Extensions;
 
 namespace Ellemex.TaskSchedulerLib
 {
@@ -92,7 +93,7 @@ namespace Ellemex.TaskSchedulerLib
 		{
 			// Reached only from the finalizer, meaning Dispose was never called.
 			if (!disposing)
-				Ellemex.Library.Extensions.CustomExtensions.ObjectNotDisposedError(this);
+				this.ObjectNotDisposedError();
 		}
 
 		~Task()
